@@ -51,10 +51,10 @@ namespace UnityEngine
             Vector3 from = Normalize(current), to = Normalize(target);
             float angle = MathF.Acos(Math.Clamp(Dot(from, to), -1f, 1f));
             Vector3 axis = Cross(from, to);
-            // Opposite directions have no cross product, so any axis square to current serves.
+            // Opposite directions have no cross product: turn about the world's up, square to current.
             if (axis.sqrMagnitude < 1e-12f)
             {
-                axis = Cross(from, MathF.Abs(from.y) < 0.9f ? up : right);
+                axis = Cross(Cross(from, up), from);
             }
             Vector3 turned = Quaternion.AngleAxis(MathF.Min(angle, maxRadiansDelta) * Mathf.Rad2Deg, axis) * from;
             float length = current.magnitude;
