@@ -161,7 +161,7 @@ namespace UnityEngine
 
     public enum Space
     {
-        World, Self
+        World
     }
 
     public class Transform : Component, IEnumerable
@@ -206,16 +206,8 @@ namespace UnityEngine
         /// <summary>Moves in local space, along the object's own axes.</summary>
         public void Translate(Vector3 translation) => position += rotation * translation;
 
-        public void Rotate(Vector3 axis, float angle, Space relativeTo)
-        {
-            if (relativeTo == Space.World)
-            {
-                rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-            } else
-            {
-                localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
-            }
-        }
+        // The scripts only turn about world axes.
+        public void Rotate(Vector3 axis, float angle, Space relativeTo) => rotation = Quaternion.AngleAxis(angle, axis) * rotation;
 
         // Keeps the local pose, so the child's place follows the new parent.
         internal void Reparent(Transform p)
