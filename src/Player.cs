@@ -125,13 +125,13 @@ public class Player : MonoBehaviour
 
     void HandleFireInput()
     {
-        if (_isAnimationLocked)
+        // An empty slot leaves _activeWeapon null, and an empty hand has nothing to attack with.
+        if (_isAnimationLocked || _activeWeapon == null)
         {
             return;
         }
         if (Input.GetButtonDown("Fire1"))
         {
-            // Assumes a weapon is equipped; with an empty slot 1, _activeWeapon stays null.
             if (_activeWeapon.isMelee)
             {
                 _animator.SetTrigger("Melee");
@@ -142,7 +142,7 @@ public class Player : MonoBehaviour
             } else
             {
                 // RANGED WEAPON
-                if (_ammo1 > 0 && GetActiveAmmoPrefab() != null)
+                if ((_equippedSlotNumber == 1 ? _ammo1 : _ammo2) > 0 && GetActiveAmmoPrefab() != null)
                 {
                     RangedAttack();
                 }
@@ -200,6 +200,14 @@ public class Player : MonoBehaviour
         Vector3 directionWithoutSpread = (targetPoint - spawnPosition.transform.position).normalized;
         projectileRb.AddForce(directionWithoutSpread * _slingshotForce);
         projectileInstance.transform.rotation = _cameraObject.transform.rotation;
+        // Each throw uses up one of the equipped slot's ammo.
+        if (_equippedSlotNumber == 1)
+        {
+            _ammo1--;
+        } else
+        {
+            _ammo2--;
+        }
         AudioSource.PlayClipAtPoint(_whooshClip, transform.position, 0.5f);
     }
 
@@ -266,6 +274,7 @@ public class Player : MonoBehaviour
         if (prefab == null)
         {
             Debug.LogError("No prefab for slot " + slot);
+            _activeWeapon = null;
             return;
         }
         _weaponInstance = Instantiate(prefab, _handAttachPoint.transform);

@@ -97,6 +97,7 @@ public class GameTests
     public void ThrowsDamagePushAndDestroyOrStick()
     {
         Enemy first = Zombie(0, 5), second = Zombie(0, 5.5f);
+        Host.Set(Host.player, "_ammo2", 2);
         Run("1.1 Change2", "0.4 Fire1");
         Assert.Equal(60, Get<float>(first, "_health"));
         Assert.Empty(Thrown);
@@ -109,6 +110,7 @@ public class GameTests
         Vector3 offset = spear.transform.position - second.transform.position;
         Run("0.5");
         Assert.Equal(0, Vector3.Distance(offset, spear.transform.position - second.transform.position), 3);
+        Assert.DoesNotContain("whoosh", Output("0.1 Fire1"));
     }
 
     [Fact]
