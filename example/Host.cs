@@ -77,7 +77,7 @@ public static class Host
         return true;
     }
 
-    public static string Status()
+    private static string Status()
     {
         string weapon = hand.transform.Cast<Transform>().Select(t => t.gameObject.name).FirstOrDefault() ?? "none";
         string thrown = Names(Object.FindObjectsOfType<Projectile>().Where(p => !p.keepAlive).Select(p => p.gameObject.name));

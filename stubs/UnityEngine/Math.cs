@@ -117,10 +117,9 @@ namespace UnityEngine
 
     public static class Random
     {
-        // A fixed seed keeps runs repeatable; InitState picks another.
-        private static System.Random _random = new System.Random(0);
+        // A fixed seed keeps runs repeatable.
+        private static readonly System.Random _random = new System.Random(0);
 
-        public static void InitState(int seed) => _random = new System.Random(seed);
         public static float Range(float minInclusive, float maxInclusive) => minInclusive + (float)_random.NextDouble() * (maxInclusive - minInclusive);
         public static int Range(int minInclusive, int maxExclusive) => _random.Next(minInclusive, maxExclusive);
     }

@@ -15,11 +15,10 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public Vector3 velocity;
-        public float mass = 1;
         public RigidbodyConstraints constraints;
         internal Vector3 force;
 
-        // Applied at the next step as force / mass over the frame's time, as Unity's default mode does.
+        // Applied at the next step over the frame's time, as Unity's default mode does on a body of mass 1.
         public void AddForce(Vector3 force) => this.force += force;
 
         // Spin is not simulated, and nothing reads it back.
@@ -45,10 +44,8 @@ namespace UnityEngine
 
     public class CapsuleCollider : Collider
     {
-        public Vector3 center;
-        public float radius = 0.5f, height = 2;
-
-        public override Bounds bounds => new Bounds(transform.position + center, new Vector3(2 * radius, height, 2 * radius));
+        // Unity's default capsule: radius 0.5, height 2, centred on the object.
+        public override Bounds bounds => new Bounds(transform.position, new Vector3(1, 2, 1));
     }
 
     public class Collision
@@ -149,7 +146,7 @@ namespace UnityEngine
                     rb.velocity = rb.force = Vector3.zero;
                     continue;
                 }
-                rb.velocity += rb.force * (Time.deltaTime / rb.mass) - Vector3.up * (Gravity * Time.deltaTime);
+                rb.velocity += rb.force * Time.deltaTime - Vector3.up * (Gravity * Time.deltaTime);
                 rb.force = Vector3.zero;
                 rb.transform.position += rb.velocity * Time.deltaTime;
                 foreach (Collider c in all.Where(c => c.gameObject == rb.gameObject && !c.isTrigger))
